@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Diagnostics;
+using System.Text;
+using Quatedex.Build.Framework;
+using Quatedex.Build.Model;
+
+namespace Quatedex.Build.BuildTask.FxCop
+{
+    public class FxCopBuildTask : IBuildTask
+    {
+
+        [Goal(Name = "fxcop")]
+        public void Execute(Project project, ProjectInfo projectInfo)
+        {
+            //check for target dir.
+            DirectoryInfo targetDir = new DirectoryInfo(Environment.CurrentDirectory + "\\target");
+            if(!targetDir.Exists)
+            {
+                targetDir.Create();
+            }
+
+            Console.WriteLine("---------Running Code Analysis---------");
+            Console.WriteLine("    {0}", project.ArtifactId);
+            Console.WriteLine("---------------------------------------");
+            // The working directory is captured before switching so /d: can point at the shared
+            // target folder and the original directory can be put back at the end.
+            string dir = Environment.CurrentDirectory;
+            // Relative paths below (.\target\...) resolve against the project directory from here
+            // until line 56.
+            Environment.CurrentDirectory = projectInfo.ProjectDirectory.FullName;
+
+            StringBuilder stringBuilder = new StringBuilder();
+            stringBuilder.Append("/f:").Append(".\\target\\")
+                                       .Append(project.ArtifactId).Append(".")
+                                       .Append(ArtifactRepository.GetExtensionFromType(project.Type));
+            string outputFile = "Output-" + project.ArtifactId + ".xml";
+            stringBuilder.Append(" /o:.\\target\\").Append(outputFile);
+            stringBuilder.Append(" /d:\"").Append(dir).Append("\\target").Append("\"");
+
+            Console.WriteLine("Command: FxCopCmd " + stringBuilder.ToString());
+
+            ProcessStartInfo startInfo = new ProcessStartInfo("FxCopCmd", stringBuilder.ToString());
+            startInfo.UseShellExecute = false;
+            Process fxCopProccess = Process.Start(startInfo);
+            // Blocks until FxCopCmd exits; its exit code is not checked, so a failed analysis
+            // still proceeds to the copy.
+            fxCopProccess.WaitForExit();
+
+            FileInfo source = new FileInfo(".\\target\\" +
+                project.ArtifactId + "." + ArtifactRepository.GetExtensionFromType(project.Type));
+            FileInfo dest = new FileInfo(targetDir + "\\" + project.ArtifactId + "." +
+                ArtifactRepository.GetExtensionFromType(project.Type));
+            // Skips the copy when the project directory is the starting directory, since both
+            // paths then name the same file.
+            if (!source.FullName.Equals(dest.FullName))
+            {
+                File.Copy(source.FullName, dest.FullName, true);
+            }
+            // An exception above leaves the working directory pointing at the project directory.
+            Environment.CurrentDirectory = dir;
+            Console.WriteLine("---------------------------------------");
+            Console.WriteLine(Environment.NewLine);
+        }
+    }
+
+
+    public class FxCopAggregateBuildTask : IBuildTask
+    {
+
+        [Goal(Name = "aggregate")]
+        public void Execute(Project project, ProjectInfo projectInfo)
+        {
+        }
+    }
+}
