@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -13,6 +14,10 @@ namespace Quatedex.Build.BuildTask.Compiler
 	/// </summary>
 	public class CSharpCompileBuildTask : IBuildTask
 	{
+		public void Init(List<ProjectBuildTaskParameter> parameters)
+		{
+		}
+
 		[BuildRequirement(Language = "csharp")]
 		[Goal(Name = "compile")]
 		public void Execute(Project project, ProjectInfo projectInfo)
@@ -56,9 +61,9 @@ namespace Quatedex.Build.BuildTask.Compiler
 				}
 				
 				argumentsSb.Append("/nologo ");
-				// The project type is passed straight to csc as the target kind, so it must be a
-				// value csc accepts.
-				argumentsSb.Append("/target:" + project.Type);
+				// The project type without its "dotnet:" prefix is the target kind that csc takes,
+				// for example library for dotnet:library.
+				argumentsSb.Append("/target:" + project.Type.Replace("dotnet:", ""));
 				argumentsSb.Append(" \"/out:" + targetDirectory.FullName + "\\" + project.ArtifactId + "." + ArtifactRepository.GetExtensionFromType(project.Type) + "\"");
 				argumentsSb.Append(" \"/recurse:" + targetSourceDirectory.FullName + "\\" + "**.cs\"");
 				

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -13,6 +14,10 @@ namespace Quatedex.Build.BuildTask.Compiler
 	/// </summary>
 	public class CSharpTestCompileBuildTask : IBuildTask
 	{
+		public void Init(List<ProjectBuildTaskParameter> parameters)
+		{
+		}
+
 		[Goal(Name = "testCompile")]
 		[BuildRequirement(Language = "csharp")]
 		public void Execute(Project project, ProjectInfo projectInfo)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -19,6 +20,10 @@ namespace Quatedex.Build.BuildTask.Compiler
 		/// </summary>
 		private static string SEPARATOR = GetSeparator();
 		
+		public void Init(List<ProjectBuildTaskParameter> parameters)
+		{
+		}
+
 		[BuildRequirement(Language = "java")]
 		[Goal(Name = "compile")]
 		public void Execute(Project project, ProjectInfo projectInfo)

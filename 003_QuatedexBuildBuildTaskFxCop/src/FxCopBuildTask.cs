@@ -1,14 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using System.Text;
 using Quatedex.Build.Framework;
 using Quatedex.Build.Model;
+using NGenerics.DataStructures.General;
 
 namespace Quatedex.Build.BuildTask.FxCop
 {
     public class FxCopBuildTask : IBuildTask
     {
+
+        public void Init(List<ProjectBuildTaskParameter> parameters)
+        {
+        }
 
         [Goal(Name = "fxcop")]
         public void Execute(Project project, ProjectInfo projectInfo)
@@ -65,11 +71,11 @@ namespace Quatedex.Build.BuildTask.FxCop
     }
 
 
-    public class FxCopAggregateBuildTask : IBuildTask
+    public class FxCopAggregateBuildTask : IAggregateBuildTask
     {
 
         [Goal(Name = "aggregate")]
-        public void Execute(Project project, ProjectInfo projectInfo)
+        public void Execute(Graph<ProjectNode> projectGraph, ProjectInfo projectInfo)
         {
         }
     }

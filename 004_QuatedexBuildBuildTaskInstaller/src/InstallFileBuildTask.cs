@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Quatedex.Build.Framework;
 using Quatedex.Build.Model;
@@ -11,6 +12,10 @@ namespace Quatedex.Build.BuildTask.Installer
     /// </summary>
     public class InstallFileBuildTask : IBuildTask
     {
+        public void Init(List<ProjectBuildTaskParameter> parameters)
+        {
+        }
+
         [Goal(Name = "install")]
         public void Execute(Project project, ProjectInfo projectInfo)
         {

@@ -51,10 +51,10 @@ namespace Quatedex.Build.Framework
 			Quatedex.Build.Model.Project project = projectNode.Project;
 			TaskRunner taskRunner = null;
 			if (BuildTaskType.STANDALONE_QUALIFIED.Equals(buildTaskType)) {
-				taskRunner = CreateTaskRunnerFor(project, Phase.UNKNOWN);
+				taskRunner = CreateTaskRunnerFor(project, Phase.Null);
 				taskRunner.RunAggregrateBuildTask(tokens[3], tokens[0], tokens[1], tokens[2], projectGraph, CreateProjectInfo(projectNode.FileInfo.Directory));
 			} else if (BuildTaskType.STANDALONE_CORE.Equals(buildTaskType)) {
-				taskRunner = CreateTaskRunnerFor(project, Phase.UNKNOWN);
+				taskRunner = CreateTaskRunnerFor(project, Phase.Null);
 				// A core task "x:y" runs goal y of type "Quatedex.Build.BuildTask.x" under this
 				// program's own version.
 				taskRunner.RunAggregrateBuildTask(tokens[1], "Quatedex.Build", "Quatedex.Build.BuildTask." + tokens[0], quatedexVersion, projectGraph, CreateProjectInfo(projectNode.FileInfo.Directory));
@@ -76,12 +76,12 @@ namespace Quatedex.Build.Framework
 			Console.ForegroundColor = ConsoleColor.Gray;
 			TaskRunner taskRunner = null;
 			if (BuildTaskType.STANDALONE_QUALIFIED.Equals(buildTaskType)) {
-				taskRunner = CreateTaskRunnerFor(project, Phase.UNKNOWN);
+				taskRunner = CreateTaskRunnerFor(project, Phase.Null);
 				taskRunner.RunStandAloneBuildTaskForGoal(tokens[3], tokens[0], tokens[1], tokens[2], project, CreateProjectInfo(projectVertex.Data.FileInfo.Directory));
 				projectVertex.Data.ExecutionTime = DateTime.Now - startTime;
 				projectVertex.Data.IsSuccessfulBuild = true;
 			} else if (BuildTaskType.STANDALONE_CORE.Equals(buildTaskType)) {
-				taskRunner = CreateTaskRunnerFor(project, Phase.UNKNOWN);
+				taskRunner = CreateTaskRunnerFor(project, Phase.Null);
 				taskRunner.RunStandAloneBuildTaskForGoal(tokens[1], "Quatedex.Build", "Quatedex.Build.BuildTask." + tokens[0], quatedexVersion, project, CreateProjectInfo(projectVertex.Data.FileInfo.Directory));
 				projectVertex.Data.ExecutionTime = DateTime.Now - startTime;
 				projectVertex.Data.IsSuccessfulBuild = true;
@@ -247,32 +247,32 @@ namespace Quatedex.Build.Framework
 			// folder decides between Darwin and Linux.
 			String os = Environment.GetEnvironmentVariable("USERPROFILE") == null ? (new DirectoryInfo("/Library/Frameworks/Mono.framework").Exists ? "darwin" : "linux") : "windows";
 			if (os.ToLower().Contains("linux")) {
-				projectInfo.Platform = Platform.LINUX;
+				projectInfo.Platform = Platform.Linux;
 				projectInfo.GlobalAssemblyCacheDirectory = new DirectoryInfo("/usr/lib/mono/gac/");
 			} else if (os.ToLower().Contains("darwin")) {
-				projectInfo.Platform = Platform.DARWIN;
+				projectInfo.Platform = Platform.Mac;
 				projectInfo.GlobalAssemblyCacheDirectory = new DirectoryInfo("/Library/Frameworks/Mono.framework/Versions/Current/lib/mono/gac/");
 			} else if (os.ToLower().Contains("windows")) {
-				projectInfo.Platform = Platform.WINDOWS;
+				projectInfo.Platform = Platform.Windows;
 				projectInfo.GlobalAssemblyCacheDirectory = new DirectoryInfo(Environment.GetEnvironmentVariable("SystemRoot") + Path.DirectorySeparatorChar + "assembly" + Path.DirectorySeparatorChar + "gac_msil");
 			} else {
-				projectInfo.Platform = Platform.UNKNOWN;
+				projectInfo.Platform = Platform.Null;
 			}
 			return projectInfo;
 		}
 		
 		/// <summary>
-		/// Any name other than compile, test or install maps to Phase.UNKNOWN.
+		/// Any name other than compile, test or install maps to Phase.Null.
 		/// </summary>
 		static Phase GetPhaseFor(String phase) {
 			if (phase.Equals("compile")) {
-				return Phase.COMPILED;
+				return Phase.Compile;
 			} else if (phase.Equals("test")) {
-				return Phase.TESTED;
+				return Phase.Test;
 			} else if (phase.Equals("install")) {
-				return Phase.INSTALLED;
+				return Phase.Install;
 			} else {
-				return Phase.UNKNOWN;
+				return Phase.Null;
 			}
 		}
 

@@ -10,7 +10,7 @@ namespace Quatedex.Build.Framework
 	/// <summary> 
 	/// Reponsible for compiling the projects artifacts.
 	/// </summary>
-	class CompileBuildTask : IBuildTask
+	class CompileBuildTask
 	{
 		/// <summary>
 		/// Sources are taken only from the top level of the base directory, not subfolders; with no

@@ -8,7 +8,7 @@ namespace Quatedex.Build.Framework
 	/// <summary> 
 	/// Handles the install concefns of the build.
 	/// </summary>
-	class InstallBuildTask : IBuildTask
+	class InstallBuildTask
 	{
 		/// <summary>
 		/// Copies the built artifact into the user's .quatedex store at the path the repository

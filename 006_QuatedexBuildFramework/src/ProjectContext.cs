@@ -113,18 +113,65 @@ namespace Quatedex.Build.Framework
 		}
 
 		/// <summary>
+		/// Each project vertex with the nodes of its dependencies, which GetGraphFor joins once
+		/// every module is in the graph.
+		/// </summary>
+		private List<KeyValuePair<Vertex<ProjectNode>, ProjectNode>> dependencyNodes = new List<KeyValuePair<Vertex<ProjectNode>, ProjectNode>> ();
+
+		/// <summary>
+		/// Builds the graph of the project and its modules, with an edge from a project of type
+		/// "project" to each module and from each project to each dependency: to the module's
+		/// vertex where the dependency is a module of this build, else to the dependency's own node.
+		/// </summary>
+		public Graph<ProjectNode> GetGraphFor (ProjectNode projectNode)
+		{
+			AddProjectAndProjectDependenciesToContext (projectNode);
+			foreach (KeyValuePair<Vertex<ProjectNode>, ProjectNode> dependency in dependencyNodes) {
+				Vertex<ProjectNode> vertex = GetVertexFor (dependency.Value.Project);
+				AddProjectEdge (dependency.Key, vertex ?? projectGraph.AddVertex (dependency.Value));
+			}
+			return projectGraph;
+		}
+
+		/// <summary>
+		/// The vertex whose project has the same group id, artifact id and version, or null.
+		/// </summary>
+		private Vertex<ProjectNode> GetVertexFor (Project project)
+		{
+			foreach (Vertex<ProjectNode> vertex in projectGraph.Vertices) {
+				Project vertexProject = vertex.Data.Project;
+				if (String.Equals (vertexProject.ArtifactId, project.ArtifactId)
+				    && String.Equals (vertexProject.GroupId, project.GroupId)
+				    && String.Equals (vertexProject.Version, project.Version)) {
+					return vertex;
+				}
+			}
+			return null;
+		}
+
+		private void AddProjectEdge (Vertex<ProjectNode> fromVertex, Vertex<ProjectNode> toVertex)
+		{
+			Edge<ProjectNode> edge = new Edge<ProjectNode> (fromVertex, toVertex, true);
+			if (!ContainsProjectEdge (edge, fromVertex.EmanatingEdges)) {
+				projectGraph.AddEdge (edge);
+			}
+		}
+
+		/// <summary>
 		/// Recursive: a project of type "project" pulls in each module's descriptor and adds it
 		/// too. A module cycle would recurse without end.
 		/// </summary>
-		private void AddProjectAndProjectDependenciesToContext (ProjectNode projectNode)
+		private Vertex<ProjectNode> AddProjectAndProjectDependenciesToContext (ProjectNode projectNode)
 		{		
-			projectGraph.AddVertex (projectNode);
+			Vertex<ProjectNode> vertex = projectGraph.AddVertex (projectNode);
 
 			Project project = projectNode.Project;
 			if (project.Dependencies != null) {			
 				foreach (ProjectDependency projectDependency in project.Dependencies) {
 					ProjectNode node = new ProjectNode (CreateProjectFromProjectDependency (projectDependency),
 					                                    null);
+					node.IsProject = false;
+					dependencyNodes.Add (new KeyValuePair<Vertex<ProjectNode>, ProjectNode> (vertex, node));
 				}
 			}
 
@@ -138,9 +185,10 @@ namespace Quatedex.Build.Framework
 						Path.DirectorySeparatorChar + moduleName +
 						Path.DirectorySeparatorChar + "pom.xml");
 					ProjectNode node = new ProjectNode (GetProjectFor (fileInfo), fileInfo);
-					AddProjectAndProjectDependenciesToContext (node);
+					AddProjectEdge (vertex, AddProjectAndProjectDependenciesToContext (node));
 				}
 			}
+			return vertex;
 		}
 	}
 }

@@ -7,7 +7,7 @@ namespace Quatedex.Build.Framework
 	/// <summary> 
 	/// Handles the test concefns of the build.
 	/// </summary>
-	class TestBuildTask : IBuildTask
+	class TestBuildTask
 	{
 
 

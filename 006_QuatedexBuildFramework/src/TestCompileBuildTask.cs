@@ -10,7 +10,7 @@ namespace Quatedex.Build.Framework
 	/// <summary> 
 	/// Reponsible for compiling the projects tests.
 	/// </summary>
-	class TestCompileBuildTask : IBuildTask
+	class TestCompileBuildTask
 	{
 		public void Execute(Project project, Hashtable properties, System.IO.DirectoryInfo baseDirectory)
 		{
