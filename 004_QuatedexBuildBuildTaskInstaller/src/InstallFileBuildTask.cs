@@ -19,9 +19,8 @@ namespace Quatedex.Build.BuildTask.Installer
         [Goal(Name = "install")]
         public void Execute(Project project, ProjectInfo projectInfo)
         {
-            // If USERPROFILE is unset, the path becomes "\.quatedex" at the current drive root.
-            DirectoryInfo baseRepoDirectory = new DirectoryInfo(
-                Environment.GetEnvironmentVariable("USERPROFILE") + "\\.quatedex");
+            // The artifact repository that dependencies and build tasks are resolved from.
+            DirectoryInfo baseRepoDirectory = projectInfo.ArtifactRepositoryDirectory;
             if (!baseRepoDirectory.Exists)
             {
                 baseRepoDirectory.Create();

@@ -117,7 +117,7 @@ namespace Quatedex.Build.Framework
             FileInfo projectBuildResultFile = new FileInfo(projectInfo.TargetDirectory.FullName + project.ArtifactId + ".dll");
             testDependencyFileInfos.Add(projectBuildResultFile);
 
-            testPaths = paths == null ? "/reference:" : paths;
+            testPaths = (paths == null ? "/reference:" : paths + ",") + projectBuildResultFile.FullName;
 
             // A plain substring test: if any reference path contains nunit.framework, the nunit
             // copy beside the tool is not added.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using NUnit.Framework;
 
 namespace Quatedex.Build.Framework.Test
 {
@@ -45,6 +46,59 @@ namespace Quatedex.Build.Framework.Test
 				Console.WriteLine(output);
 				return process.ExitCode;
 			}
+		}
+	}
+
+	/// <summary>
+	/// Base of the tests that run bdn (QuatedexMain) through the root's bdn launcher in folders of their own,
+	/// with HOME, and so the artifact repository HOME/.m2/quatedex, private to each test.
+	/// </summary>
+	public abstract class BdnTestBase
+	{
+		protected DirectoryInfo work;
+		protected Dictionary<string, string> environment;
+
+		[SetUp]
+		public void Setup()
+		{
+			work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bdn-test-" + Guid.NewGuid().ToString("N")));
+			string packages = Environment.GetEnvironmentVariable("NUGET_PACKAGES") ??
+				Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".nuget", "packages");
+			environment = new Dictionary<string, string> {
+				{ "HOME", Path.Combine(work.FullName, "home") },
+				{ "NUGET_PACKAGES", packages },
+			};
+		}
+
+		[TearDown]
+		public void TearDown()
+		{
+			work.Delete(true);
+		}
+
+		protected string Folder(string name)
+		{
+			return Directory.CreateDirectory(Path.Combine(work.FullName, name)).FullName;
+		}
+
+		protected static void WritePom(string folder, string artifactId, string packaging, string modules, params string[] dependencies)
+		{
+			string dependencyElements = "";
+			foreach (string dependency in dependencies)
+			{
+				dependencyElements += "<dependency><groupId>org.example</groupId><artifactId>" + dependency +
+					"</artifactId><version>1.0</version><type>dotnet:library</type></dependency>";
+			}
+			File.WriteAllText(Path.Combine(folder, "pom.xml"),
+				"<project xmlns=\"http://maven.apache.org/POM/4.0.0\"><modelVersion>4.0.0</modelVersion>" +
+				"<groupId>org.example</groupId><artifactId>" + artifactId + "</artifactId><version>1.0</version>" +
+				"<packaging>" + packaging + "</packaging><modules>" + modules + "</modules>" +
+				"<dependencies>" + dependencyElements + "</dependencies></project>");
+		}
+
+		protected int Bdn(string folder, string argument, out string output)
+		{
+			return Launcher.Run("bdn", folder, environment, out output, argument);
 		}
 	}
 }
