@@ -16,19 +16,7 @@ namespace Quatedex.Build.BuildTask.Installer.Test
 		}
 
 		[Test]
-		public void InstallPutsTheArtifactInTheRepository()
-		{
-			string folder = Folder("words");
-			WritePom(folder, "Words", "dotnet:library", "");
-			File.WriteAllText(Path.Combine(folder, "Words.cs"), "public class Words { }");
-
-			string output;
-			Assert.That(Bdn(folder, "install", out output), Is.EqualTo(0));
-			Assert.That(File.Exists(Artifact("Words")), Is.True);
-		}
-
-		[Test]
-		public void AModuleIsBuiltAndTestedAgainstTheModuleItDependsOn()
+		public void InstallBuildsTestsAndInstallsEachModuleAgainstTheOneItDependsOn()
 		{
 			string parent = Folder("suite");
 			WritePom(parent, "Suite", "project", "<module>Greeter</module><module>Words</module>");
