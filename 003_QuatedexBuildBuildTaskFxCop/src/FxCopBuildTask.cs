@@ -36,12 +36,13 @@ namespace Quatedex.Build.BuildTask.FxCop
             // until line 56.
             Environment.CurrentDirectory = projectInfo.ProjectDirectory.FullName;
 
+            // Each path is quoted, as /d: is, so the backslashes reach FxCopCmd on every platform.
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("/f:").Append(".\\target\\")
+            stringBuilder.Append("\"/f:").Append(".\\target\\")
                                        .Append(project.ArtifactId).Append(".")
-                                       .Append(ArtifactRepository.GetExtensionFromType(project.Type));
+                                       .Append(ArtifactRepository.GetExtensionFromType(project.Type)).Append("\"");
             string outputFile = "Output-" + project.ArtifactId + ".xml";
-            stringBuilder.Append(" /o:.\\target\\").Append(outputFile);
+            stringBuilder.Append(" \"/o:.\\target\\").Append(outputFile).Append("\"");
             stringBuilder.Append(" /d:\"").Append(dir).Append("\\target").Append("\"");
 
             Console.WriteLine("Command: FxCopCmd " + stringBuilder.ToString());
@@ -74,9 +75,24 @@ namespace Quatedex.Build.BuildTask.FxCop
     public class FxCopAggregateBuildTask : IAggregateBuildTask
     {
 
+        /// <summary>
+        /// Runs the code analysis on each built module of the graph: not on dependencies, nor on
+        /// a parent of modules.
+        /// </summary>
         [Goal(Name = "aggregate")]
         public void Execute(Graph<ProjectNode> projectGraph, ProjectInfo projectInfo)
         {
+            FxCopBuildTask fxCopBuildTask = new FxCopBuildTask();
+            foreach (Vertex<ProjectNode> vertex in projectGraph.Vertices)
+            {
+                ProjectNode projectNode = vertex.Data;
+                if (projectNode.IsProject && !projectNode.Project.Type.Equals("project"))
+                {
+                    ProjectInfo moduleInfo = new ProjectInfo();
+                    moduleInfo.ProjectDirectory = projectNode.FileInfo.Directory;
+                    fxCopBuildTask.Execute(projectNode.Project, moduleInfo);
+                }
+            }
         }
     }
 }

@@ -56,6 +56,21 @@ namespace Quatedex.Build.Framework.Test
 		}
 
 		[Test]
+		public void UnrecognizedOrNonAggregateStandaloneGoalFailsTheBuild()
+		{
+			string folder = Folder("lib");
+			WritePom(folder, "Lib", "dotnet:library", "");
+
+			string output;
+			Assert.That(Bdn(folder, "a:b:c", out output), Is.EqualTo(1));
+			Assert.That(output, Does.Contain("Unrecognized Command."));
+			Assert.That(output, Does.Contain("Build Failed"));
+
+			Assert.That(Bdn(folder, "FxCop:fxcop", out output), Is.EqualTo(1));
+			Assert.That(output, Does.Contain("Build Failed"));
+		}
+
+		[Test]
 		public void NoArgumentGivesTheUsage()
 		{
 			string output;
