@@ -54,13 +54,17 @@ namespace Quatedex.Build.BuildTask.Compiler
 				}
 				
 				StringBuilder argumentsSb = new StringBuilder();
-				// These relative paths resolve against the process working folder, not against the
-				// project folders in projectInfo.
-				argumentsSb.Append("*.java -d ./target/classes");
+				// javac gets each listed source, as no shell expands a wildcard here. The relative
+				// paths resolve against the process working folder, not against the project folders
+				// in projectInfo.
+				foreach (string sourceFileName in sourceFile) {
+					argumentsSb.Append("\"" + sourceFileName + "\" ");
+				}
+				argumentsSb.Append("-d ./target/classes");
 				
 				string referencePaths = GetReferencePaths(project, projectInfo);
 				if (referencePaths != null) {
-					argumentsSb.Append(referencePaths);
+					argumentsSb.Append(" " + referencePaths);
 				}
 				
 				Console.WriteLine("Command Line = javac " + argumentsSb.ToString() + Environment.NewLine);
