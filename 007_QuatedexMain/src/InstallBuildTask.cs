@@ -1,4 +1,4 @@
-using Quatedex.Model;
+using Quatedex.Build.Model;
 using System;
 using System.IO;
 

@@ -1,4 +1,5 @@
-using Quatedex.Model;
+using Quatedex.Build.Framework;
+using Quatedex.Build.Model;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-using Quatedex.Model;
+using Quatedex.Build.Model;
 using System.IO;
 
 namespace Quatedex.Main
