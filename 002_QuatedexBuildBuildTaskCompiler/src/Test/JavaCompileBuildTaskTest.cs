@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -16,55 +15,11 @@ namespace Quatedex.Build.BuildTask.Compiler.Test
 	[TestFixture]
 	public class JavaCompileBuildTaskTest : BdnTestBase
 	{
-		private DirectoryInfo repository;
-
-		[SetUp]
-		public void PlaceThePlugIn()
-		{
-			// BuildTaskContext loads the plug-in from the folder named cache beside the folder that
-			// holds Quatedex.Build.Framework, as bdn does from build/cache.
-			var framework = new FileInfo(typeof(TaskRunner).Assembly.Location);
-			var cache = Directory.CreateDirectory(Path.Combine(framework.Directory.Parent.FullName, "cache"));
-			File.Copy(Path.Combine(Launcher.Root, "build", "cache", "Quatedex.Build.BuildTask.Compiler.dll"),
-				Path.Combine(cache.FullName, "Quatedex.Build.BuildTask.Compiler.dll"), true);
-			repository = Directory.CreateDirectory(Path.Combine(work.FullName, "repository"));
-		}
-
 		private string Compile(string folder, string artifactId, params ProjectDependency[] dependencies)
 		{
-			var project = new Project();
-			project.GroupId = "org.example";
-			project.ArtifactId = artifactId;
-			project.Version = "1.0";
-			project.Type = "jar";
+			Project project = NewProject(artifactId, "jar", "java");
 			project.Dependencies = dependencies;
-			project.BuildRequirements = new ProjectBuildRequirements();
-			project.BuildRequirements.Language = "java";
-
-			var buildTaskContext = new BuildTaskContext();
-			buildTaskContext.Init(project, Phase.Compile, repository);
-			var taskRunner = new TaskRunner();
-			taskRunner.Init(buildTaskContext);
-
-			var projectInfo = new ProjectInfo();
-			projectInfo.ProjectDirectory = new DirectoryInfo(folder);
-			projectInfo.SourceDirectory = new DirectoryInfo(folder);
-			projectInfo.TestSourceDirectory = new DirectoryInfo(Path.Combine(folder, "Test") + "/");
-			projectInfo.TargetDirectory = new DirectoryInfo(Path.Combine(folder, "target") + "/");
-			projectInfo.TargetSourceDirectory = new DirectoryInfo(Path.Combine(folder, "target", "build-source") + "/");
-			projectInfo.ArtifactRepositoryDirectory = repository;
-
-			// javac's relative paths resolve against the working folder.
-			string previous = Environment.CurrentDirectory;
-			Environment.CurrentDirectory = folder;
-			try
-			{
-				taskRunner.RunBuildTasksUpToPhase("compile", project, projectInfo);
-			}
-			finally
-			{
-				Environment.CurrentDirectory = previous;
-			}
+			RunCompilePhase(project, folder);
 			return Path.Combine(folder, "target", artifactId + ".jar");
 		}
 
@@ -86,7 +41,7 @@ namespace Quatedex.Build.BuildTask.Compiler.Test
 			string wordsJar = Compile(words, "Words");
 			Assert.That(Entries(wordsJar), Is.SupersetOf(new[] { "org/example/Words.class", "org/example/Punct.class" }));
 
-			string installed = Directory.CreateDirectory(Path.Combine(repository.FullName, "org/example/Words/1.0")).FullName;
+			string installed = Directory.CreateDirectory(Path.Combine(Repository.FullName, "org/example/Words/1.0")).FullName;
 			File.Copy(wordsJar, Path.Combine(installed, "Words.jar"));
 			string greeter = Folder("greeter");
 			File.WriteAllText(Path.Combine(greeter, "Greeter.java"), "public class Greeter { String greet() { return org.example.Words.hello(); } }");

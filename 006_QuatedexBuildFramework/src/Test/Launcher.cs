@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using NUnit.Framework;
+using Quatedex.Build.Model;
 
 namespace Quatedex.Build.Framework.Test
 {
@@ -94,6 +95,62 @@ namespace Quatedex.Build.Framework.Test
 				"<groupId>org.example</groupId><artifactId>" + artifactId + "</artifactId><version>1.0</version>" +
 				"<packaging>" + packaging + "</packaging><modules>" + modules + "</modules>" +
 				"<dependencies>" + dependencyElements + "</dependencies></project>");
+		}
+
+		/// <summary>The artifact repository that bdn uses with this HOME.</summary>
+		protected DirectoryInfo Repository
+		{
+			get { return Directory.CreateDirectory(Path.Combine(environment["HOME"], ".m2", "quatedex")); }
+		}
+
+		/// <summary>
+		/// Runs the compile phase in this process, through a BuildTaskContext and a TaskRunner set
+		/// up as QuatedexMain sets them up, in the project's folder, as bdn runs in it.
+		/// </summary>
+		protected void RunCompilePhase(Project project, string folder)
+		{
+			// BuildTaskContext loads the plug-ins from the folder named cache beside the folder that
+			// holds Quatedex.Build.Framework, as bdn does from build/cache.
+			var framework = new FileInfo(typeof(TaskRunner).Assembly.Location);
+			var cache = Directory.CreateDirectory(Path.Combine(framework.Directory.Parent.FullName, "cache"));
+			File.Copy(Path.Combine(Launcher.Root, "build", "cache", "Quatedex.Build.BuildTask.Compiler.dll"),
+				Path.Combine(cache.FullName, "Quatedex.Build.BuildTask.Compiler.dll"), true);
+
+			var buildTaskContext = new BuildTaskContext();
+			buildTaskContext.Init(project, Phase.Compile, Repository);
+			var taskRunner = new TaskRunner();
+			taskRunner.Init(buildTaskContext);
+
+			var projectInfo = new ProjectInfo();
+			projectInfo.ProjectDirectory = new DirectoryInfo(folder);
+			projectInfo.SourceDirectory = new DirectoryInfo(folder);
+			projectInfo.TestSourceDirectory = new DirectoryInfo(Path.Combine(folder, "Test") + "/");
+			projectInfo.TargetDirectory = new DirectoryInfo(Path.Combine(folder, "target") + "/");
+			projectInfo.TargetSourceDirectory = new DirectoryInfo(Path.Combine(folder, "target", "build-source") + "/");
+			projectInfo.ArtifactRepositoryDirectory = Repository;
+
+			string previous = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = folder;
+			try
+			{
+				taskRunner.RunBuildTasksUpToPhase("compile", project, projectInfo);
+			}
+			finally
+			{
+				Environment.CurrentDirectory = previous;
+			}
+		}
+
+		protected static Project NewProject(string artifactId, string type, string language)
+		{
+			var project = new Project();
+			project.GroupId = "org.example";
+			project.ArtifactId = artifactId;
+			project.Version = "1.0";
+			project.Type = type;
+			project.BuildRequirements = new ProjectBuildRequirements();
+			project.BuildRequirements.Language = language;
+			return project;
 		}
 
 		protected int Bdn(string folder, string argument, out string output)
