@@ -33,7 +33,7 @@ namespace Quatedex.Build.BuildTask.FxCop
             // target folder and the original directory can be put back at the end.
             string dir = Environment.CurrentDirectory;
             // Relative paths below (.\target\...) resolve against the project directory from here
-            // until line 56.
+            // until it is put back at the end.
             Environment.CurrentDirectory = projectInfo.ProjectDirectory.FullName;
 
             // Each path is quoted, as /d: is, so the backslashes reach FxCopCmd on every platform.
