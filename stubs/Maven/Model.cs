@@ -76,11 +76,12 @@ namespace org.apache.maven.shared.model
 
 	public class ModelTransformerContext
 	{
-		private readonly java.util.List containerFactories;
-
+		/// <summary>
+		/// The container factories would tell how to merge several models; Quatedex transforms one
+		/// model at a time, so none is kept.
+		/// </summary>
 		public ModelTransformerContext(java.util.List containerFactories)
 		{
-			this.containerFactories = containerFactories;
 		}
 
 		/// <summary>

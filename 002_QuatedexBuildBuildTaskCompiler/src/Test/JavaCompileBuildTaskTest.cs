@@ -2,7 +2,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using NUnit.Framework;
-using Quatedex.Build.Framework;
 using Quatedex.Build.Framework.Test;
 using Quatedex.Build.Model;
 
