@@ -46,7 +46,7 @@ namespace Archivist.Tar
             }
 
             // Begin the TarFile reader
-            this.tarEntries = new TarFile(new FileStream(fileInfo.FullName, FileMode.Open)).tarEntries;
+            this.tarEntries = new TarFile(new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read)).tarEntries;
         }
 
         /// <summary>
@@ -121,9 +121,9 @@ namespace Archivist.Tar
         private static TarEntry CreateTarEntryFromFile(DirectoryInfo baseDirectory, FileSystemInfo tarFileInfo)
         {
             TarEntry tarEntry = new TarEntry();
-            // The + 1 skips the path separator after the base path. For example, base C:\a and
-            // C:\a\b.txt give "b.txt".
-            tarEntry.FileName = tarFileInfo.FullName.Substring(baseDirectory.FullName.Length + 1);
+            // The + 1 skips the path separator after the base path, which a base such as C:\ already
+            // ends with. For example, base C:\a and C:\a\b.txt give "b.txt".
+            tarEntry.FileName = tarFileInfo.FullName.Substring(baseDirectory.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1);
 
             // Ownership is always written as id 0, and every class gets read/write, whatever the
             // file system says.
@@ -142,7 +142,7 @@ namespace Archivist.Tar
             }
             else
             {
-                FileStream fileStream = new FileStream(tarFileInfo.FullName, FileMode.Open);
+                FileStream fileStream = new FileStream(tarFileInfo.FullName, FileMode.Open, FileAccess.Read);
                 try
                 {
                     byte[] byteArray = new byte[fileStream.Length];
@@ -211,7 +211,7 @@ namespace Archivist.Tar
                         bytesRead = this.ReadTarEntry(inputStream, tarEntry);
 
                         // It is a "GNULongLinkFile" that contains the original tarEntry's original fileName.
-                        if (tarEntry.FileName.Contains("LongLink"))
+                        if (tarEntry.FileType == FileType.Long_Link)
                         {
                             TarEntry originalTarEntry = new TarEntry();
 
@@ -346,8 +346,9 @@ namespace Archivist.Tar
 
         /// <summary>
         /// Writes the 8-byte mode field as ASCII. Bytes 0-1 hold the type code, byte 2 is '0', and
-        /// bytes 3, 4 and 5 take group, owner and other rights in that order. Byte 6 is a space and
-        /// byte 7 is 0. GetFileTypeForFileMode and the read side use the same positions.
+        /// bytes 3, 4 and 5 take owner, group and other rights in that order. Byte 6 is a space and
+        /// byte 7 is 0. GetFileTypeForFileMode and the read side use the same positions, and the read
+        /// side also takes the seven mode digits that the tar tool writes.
         /// </summary>
         internal static void WriteFileModeToStream(Stream stream, TarEntry tarEntry)
         {
@@ -400,8 +401,8 @@ namespace Archivist.Tar
 
             // AccessRights values are the ASCII digits '0'-'7', so the cast writes the digit
             // itself. For example, Read_Write becomes '6'.
-            fileLines[3] = (byte)tarEntry.GroupAccessRights;
-            fileLines[4] = (byte)tarEntry.OwnerAccessRights;
+            fileLines[3] = (byte)tarEntry.OwnerAccessRights;
+            fileLines[4] = (byte)tarEntry.GroupAccessRights;
             fileLines[5] = (byte)tarEntry.OtherAccessRights;
 
             // The 7th char is a space, the last one stays 0.
@@ -410,8 +411,8 @@ namespace Archivist.Tar
             stream.Write(fileLines, 0, 8);
         }
         /// <summary>
-        /// Parses an octal length field. Only digits and spaces are accepted, so a field holding
-        /// NUL bytes is rejected. For example, "00000001750 " gives 1000.
+        /// Parses an octal length field. Only digits, spaces and NUL bytes are accepted. For example,
+        /// "00000001750 " and "00000001750" + NUL give 1000.
         /// </summary>
         internal static long GetFileLength(byte[] length)
         {
@@ -430,7 +431,7 @@ namespace Archivist.Tar
                 throw new ArgumentException("ARC-000-011: Length field contain non-numeric characters.");
             }
 
-            long returnValue = Convert.ToInt64(Encoding.ASCII.GetString(length).Trim(), 8);
+            long returnValue = Convert.ToInt64(Encoding.ASCII.GetString(length).Trim().Trim(new[] { (char)0 }), 8);
 
             return returnValue;
         }
@@ -500,9 +501,11 @@ namespace Archivist.Tar
                 // values were set before the failure.
                 tarEntry.FileTypeForFileMode = GetFileTypeForFileMode(fileMode[0], fileMode[1]);
                 tarEntry.SpecialAccessRights = GetSpecialAccessRightsFor(fileMode[2]);
-                tarEntry.GroupAccessRights = GetAccessRightsFor(fileMode[3]);
-                tarEntry.OwnerAccessRights = GetAccessRightsFor(fileMode[4]);
-                tarEntry.OtherAccessRights = GetAccessRightsFor(fileMode[5]);
+                // Seven mode digits, as the tar tool writes them, put the rights one byte further on.
+                int rights = (fileMode[6] >= '0' && fileMode[6] <= '7') ? 4 : 3;
+                tarEntry.OwnerAccessRights = GetAccessRightsFor(fileMode[rights]);
+                tarEntry.GroupAccessRights = GetAccessRightsFor(fileMode[rights + 1]);
+                tarEntry.OtherAccessRights = GetAccessRightsFor(fileMode[rights + 2]);
 
             }
             catch (IOException ioe)
@@ -518,7 +521,7 @@ namespace Archivist.Tar
             long paddingDiv = (tarEntry.Length % 512);
             tarEntry.PaddedLength = tarEntry.Length + (paddingDiv == 0 ? 0 : 512 - paddingDiv);
 
-            tarEntry.ModificationTime = UnixEpoch.AddSeconds(Convert.ToInt64(Encoding.ASCII.GetString(modificationTime).Trim(), 8));
+            tarEntry.ModificationTime = UnixEpoch.AddSeconds(Convert.ToInt64(Encoding.ASCII.GetString(modificationTime).Trim().Trim(new[] { (char)0 }), 8));
             // The checksum is parsed but not verified against the header bytes.
             tarEntry.Checksum = Convert.ToInt64(Encoding.ASCII.GetString(checksum).Trim().Trim(new[] { (char)0 }), 8);
 
@@ -638,7 +641,7 @@ namespace Archivist.Tar
             Stream returnStream = new MemoryStream();
 
             // Special tar file
-            if (tarEntry.FileName.Length >= 100 && tarEntry.FileName.Contains("LongLink") == false)
+            if (tarEntry.FileName.Length >= 100 && tarEntry.FileType != FileType.Long_Link)
             {
                 TarEntry longTarEntry = new TarEntry();
 
@@ -668,8 +671,8 @@ namespace Archivist.Tar
             WriteFileNameToStream(returnStream, tarEntry.FileName);
             WriteFileModeToStream(returnStream, tarEntry);
 
-            WriteIdToStream(returnStream, tarEntry.GroupId);
             WriteIdToStream(returnStream, tarEntry.UserId);
+            WriteIdToStream(returnStream, tarEntry.GroupId);
 
             Console.WriteLine("A");
             byte[] encodedLength = new byte[12];
@@ -897,7 +900,7 @@ namespace Archivist.Tar
         }
 
         /// <summary>
-        /// Spaces are skipped and every other byte must be an ASCII digit.
+        /// Spaces and NUL bytes are skipped and every other byte must be an ASCII digit.
         /// </summary>
         private static bool IsNumber(byte[] value)
         {
@@ -905,7 +908,7 @@ namespace Archivist.Tar
             {
                 int checkValue = (int)value[i];
 
-                if (checkValue == ' ')
+                if (checkValue == ' ' || checkValue == 0)
                 {
                     continue;
                 }

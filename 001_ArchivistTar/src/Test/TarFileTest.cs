@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -82,6 +83,10 @@ namespace Archivist.Tar.Test
 
 			Assert.That(entries.Keys, Is.EquivalentTo(new[] { "picked.txt", "folder", "folder/inner.txt" }));
 			Assert.That(Text(entries["folder/inner.txt"]), Is.EqualTo("inner"));
+
+			// A base folder given with its trailing separator names the entries alike.
+			archive = WriteArchive(new TarFile(chosen, new DirectoryInfo(Path.Combine(work.FullName, "base") + Path.DirectorySeparatorChar)));
+			Assert.That(ByName(new TarFile(archive)).Keys, Is.EquivalentTo(entries.Keys));
 		}
 
 		private static TarEntry NewEntry(string name, string text)
@@ -106,14 +111,18 @@ namespace Archivist.Tar.Test
 			string longName = "long/" + new string('n', 120) + ".txt";
 			var tarFile = new TarFile();
 			tarFile.AddTarEntry(NewEntry("one.txt", "first"));
-			tarFile.AddTarEntries(new List<TarEntry> { NewEntry(longName, new string('x', 700)), NewEntry("three.txt", "third") });
+			tarFile.AddTarEntries(new List<TarEntry> { NewEntry(longName, new string('x', 700)), NewEntry("LongLink-notes.txt", "third") });
+			tarFile.GetTarEntries().First().UserId = "1750";
+			tarFile.GetTarEntries().First().GroupId = "144";
 
 			var stream = new MemoryStream();
 			tarFile.WriteTarFileToStream(stream, true);
+			// The mode field holds the file type, then the owner, group and other rights, in octal.
+			Assert.That(Encoding.ASCII.GetString(stream.ToArray(), 100, 6), Is.EqualTo("100640"));
 			stream.Position = 0;
 			List<TarEntry> entries = new TarFile(stream).GetTarEntries().ToList();
 
-			Assert.That(entries.Select(e => e.FileName), Is.EqualTo(new[] { "one.txt", longName, "three.txt" }));
+			Assert.That(entries.Select(e => e.FileName), Is.EqualTo(new[] { "one.txt", longName, "LongLink-notes.txt" }));
 			Assert.That(entries[1].Length, Is.EqualTo(700));
 			Assert.That(entries[1].Data.Length, Is.EqualTo(1024));
 			Assert.That(Text(entries[1]), Is.EqualTo(new string('x', 700)));
@@ -122,6 +131,25 @@ namespace Archivist.Tar.Test
 			Assert.That(entries[0].GroupAccessRights, Is.EqualTo(AccessRights.Read));
 			Assert.That(entries[0].OtherAccessRights, Is.EqualTo(AccessRights.All_Denied));
 			Assert.That(entries[0].ModificationTime, Is.EqualTo(new DateTime(2020, 5, 17, 10, 30, 15)));
+			Assert.That(entries[0].UserId, Is.EqualTo("1750"));
+			Assert.That(entries[0].GroupId, Is.EqualTo("144"));
+		}
+
+		[Test]
+		public void ArchiveWrittenByTheTarToolIsRead()
+		{
+			WriteFile("docs/a.txt", "alpha");
+			var tar = Process.Start(new ProcessStartInfo("tar", "-cf out.tar --mode=754 docs") { WorkingDirectory = work.FullName, UseShellExecute = false });
+			tar.WaitForExit();
+			Assert.That(tar.ExitCode, Is.EqualTo(0));
+
+			Dictionary<string, TarEntry> entries = ByName(new TarFile(new FileInfo(Path.Combine(work.FullName, "out.tar"))));
+
+			Assert.That(entries.Keys, Is.EquivalentTo(new[] { "docs/", "docs/a.txt" }));
+			Assert.That(Text(entries["docs/a.txt"]), Is.EqualTo("alpha"));
+			Assert.That(entries["docs/a.txt"].OwnerAccessRights, Is.EqualTo(AccessRights.Read_Write_Execute));
+			Assert.That(entries["docs/a.txt"].GroupAccessRights, Is.EqualTo(AccessRights.Read_Execute));
+			Assert.That(entries["docs/a.txt"].OtherAccessRights, Is.EqualTo(AccessRights.Read));
 		}
 
 		[Test]
