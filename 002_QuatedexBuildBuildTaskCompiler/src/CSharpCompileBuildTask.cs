@@ -80,12 +80,12 @@ namespace Quatedex.Build.BuildTask.Compiler
 				ProcessStartInfo processStartInfo = new ProcessStartInfo("csc", argumentsSb.ToString());
 				processStartInfo.UseShellExecute = false;
 				
-				Process process = Process.Start(processStartInfo);
-
-				process.WaitForExit();
-				
-				if (process.ExitCode != 0) {
-					throw new BuildTaskException("Compile failed.");
+				using (Process process = Process.Start(processStartInfo)) {
+					process.WaitForExit();
+					
+					if (process.ExitCode != 0) {
+						throw new BuildTaskException("Compile failed.");
+					}
 				}
 			}
 		}

@@ -46,12 +46,12 @@ namespace Quatedex.Build.BuildTask.Compiler
 					targetSourceDirectory.Create();
 				}
 				
-				// Files are flattened into one folder by name, so two test files with the same
-				// name in different subfolders overwrite each other and only the last copy is
-				// compiled.
+				// Each file keeps its path below the test folder, so same-named files in different
+				// subfolders are all compiled.
 				foreach (string sourceFileName in sourceFile) {
-					FileInfo fileInfo = new FileInfo(sourceFileName);
-					File.Copy(sourceFileName, targetSourceDirectory.FullName + fileInfo.Name, true);
+					FileInfo fileInfo = new FileInfo(targetSourceDirectory.FullName + sourceFileName.Substring(sourceDirectory.FullName.Length));
+					fileInfo.Directory.Create();
+					File.Copy(sourceFileName, fileInfo.FullName, true);
 				}
 				
 				StringBuilder argumentsSb = new StringBuilder();
@@ -71,14 +71,14 @@ namespace Quatedex.Build.BuildTask.Compiler
 				ProcessStartInfo processStartInfo = new ProcessStartInfo("csc", argumentsSb.ToString());
 				processStartInfo.UseShellExecute = false;
 				
-				Process process = Process.Start(processStartInfo);
-
-				process.WaitForExit();
-				
-				// A non-zero csc exit code is the only failure signal; compiler messages go
-				// straight to the console because output is not redirected.
-				if (process.ExitCode != 0) {
-					throw new BuildTaskException("Test compile failed.");
+				using (Process process = Process.Start(processStartInfo)) {
+					process.WaitForExit();
+					
+					// A non-zero csc exit code is the only failure signal; compiler messages go
+					// straight to the console because output is not redirected.
+					if (process.ExitCode != 0) {
+						throw new BuildTaskException("Test compile failed.");
+					}
 				}
 			} else {
 				Console.WriteLine("No test classes found - skipping test compile.");

@@ -70,20 +70,25 @@ namespace Quatedex.Build.BuildTask.Compiler
 				Console.WriteLine("Command Line = javac " + argumentsSb.ToString() + Environment.NewLine);
 				ProcessStartInfo processStartInfo = new ProcessStartInfo("javac", argumentsSb.ToString());
 				processStartInfo.UseShellExecute = false; 
-				// The javac exit code is not checked, so the jar step runs even when compilation
-				// fails.
-				Process.Start(processStartInfo).WaitForExit();
+				// A javac failure stops the build before the jar step.
+				using (Process javac = Process.Start(processStartInfo)) {
+					javac.WaitForExit();
+					if (javac.ExitCode != 0) {
+						throw new BuildTaskException("Compile failed.");
+					}
+				}
 				
 				argumentsSb = new StringBuilder();
 				argumentsSb.Append("cvf ./target/" + project.ArtifactId + ".jar -C ./target/classes .");
 				processStartInfo = new ProcessStartInfo("jar", argumentsSb.ToString());
 				processStartInfo.UseShellExecute = false;
-				Process process = Process.Start(processStartInfo);
-				process.WaitForExit();
-				
-				// Only the jar tool's exit code decides success.
-				if (process.ExitCode != 0) {
-					throw new BuildTaskException("Compile failed.");
+				using (Process process = Process.Start(processStartInfo)) {
+					process.WaitForExit();
+					
+					// The jar tool's exit code decides as well.
+					if (process.ExitCode != 0) {
+						throw new BuildTaskException("Compile failed.");
+					}
 				}
 			}
 		}

@@ -2,6 +2,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using NUnit.Framework;
+using Quatedex.Build.Framework;
 using Quatedex.Build.Framework.Test;
 using Quatedex.Build.Model;
 
@@ -50,6 +51,11 @@ namespace Quatedex.Build.BuildTask.Compiler.Test
 			dependency.Version = "1.0";
 
 			Assert.That(Entries(Compile(greeter, "Greeter", dependency)), Contains.Item("Greeter.class"));
+
+			string broken = Folder("broken");
+			File.WriteAllText(Path.Combine(broken, "Broken.java"), "public class Broken { int n = \"one\"; }");
+			Assert.Throws<BuildTaskException>(() => Compile(broken, "Broken"));
+			Assert.That(File.Exists(Path.Combine(broken, "target", "Broken.jar")), Is.False);
 		}
 	}
 }
