@@ -42,13 +42,17 @@ namespace Quatedex.Main
                 if (project.Type.Equals("project"))
                 {
                     // One runner is shared by all modules, so plug-in assemblies loaded for one
-                    // module are reused, and tasks added for earlier modules stay queued for later
-                    // ones.
+                    // module are reused; each run queues only its own module's tasks.
                     TaskRunner runner = new TaskRunner();
                     foreach (String module in project.Modules)
                     {
                         FileInfo moduleProjectFileInfo = new FileInfo(Directory.GetCurrentDirectory() + "\\" + module + "\\" + "project.xml");
                         Project moduleProject = GetProjectFor(moduleProjectFileInfo);
+                        // A module without a type is built as a library too.
+                        if (moduleProject.Type == null)
+                        {
+                            moduleProject.Type = "library";
+                        }
                         runner.Run(phase, moduleProject, moduleProjectFileInfo.Directory);
                     }
                 }
@@ -76,19 +80,20 @@ namespace Quatedex.Main
             {
                 throw new BuildTaskException("Project file does not exist: File Name = " + projectFileInfo.FullName);
             }
-            // The reader is never closed, so the file stays open until the process ends.
-            XmlReader reader = XmlReader.Create(projectFileInfo.FullName);
-            XmlSerializer ser = new XmlSerializer(typeof(Project));
-            Project project = null;
-            if (ser.CanDeserialize(reader))
+            using (XmlReader reader = XmlReader.Create(projectFileInfo.FullName))
             {
-                project = (Project)ser.Deserialize(reader);
+                XmlSerializer ser = new XmlSerializer(typeof(Project));
+                Project project = null;
+                if (ser.CanDeserialize(reader))
+                {
+                    project = (Project)ser.Deserialize(reader);
+                }
+                else
+                {
+                    throw new BuildTaskException("Cannot read the project file: File Name = " + projectFileInfo.FullName);
+                }
+                return project;
             }
-            else
-            {
-                throw new BuildTaskException("Cannot read the project file: File Name = " + projectFileInfo.FullName);
-            }
-            return project;
         }
 
     }

@@ -1,3 +1,4 @@
+using Quatedex.Build.Framework;
 using Quatedex.Build.Model;
 using System;
 using System.Diagnostics;
@@ -50,16 +51,22 @@ namespace Quatedex.Main
                 Console.WriteLine("Command Line = csc " + arguments.ToString());
                 ProcessStartInfo info = new ProcessStartInfo("csc", arguments.ToString());
                 info.UseShellExecute = false;
-                // Waits for csc but never checks its exit code, so a failed compile does not stop
-                // later phases.
-                Process.Start(info).WaitForExit();
+                // A failed compile stops the build, before the test and install phases.
+                using (Process process = Process.Start(info))
+                {
+                    process.WaitForExit();
+                    if (process.ExitCode != 0)
+                    {
+                        throw new BuildTaskException("Compile failed.");
+                    }
+                }
             }
             //Copy the test source files to the target test directory
             DirectoryInfo testSourceDir = new DirectoryInfo(basedir.FullName + "\\Test");
             if (testSourceDir.Exists)
             {
-                // Test files are flattened into one directory; files with the same name in
-                // different subfolders overwrite each other.
+                // Each test file keeps its path below Test, so same-named files in different
+                // subfolders are all kept.
                 String[] testSourceFiles = Directory.GetFiles(testSourceDir.FullName, "*.cs", SearchOption.AllDirectories);
                 DirectoryInfo testTargetSourceDir = new DirectoryInfo(basedir.FullName + "\\target\\test-classes");
                 if (!testTargetSourceDir.Exists)
@@ -68,9 +75,10 @@ namespace Quatedex.Main
                 }
                 foreach (String sourceFile in testSourceFiles)
                 {
-                    FileInfo sourceFileInfo = new FileInfo(sourceFile);
+                    FileInfo targetFileInfo = new FileInfo(testTargetSourceDir.FullName + sourceFile.Substring(testSourceDir.FullName.Length));
                     Console.WriteLine("LI: " + sourceFile);
-                    File.Copy(sourceFile, testTargetSourceDir.FullName + "\\" + sourceFileInfo.Name, true);
+                    targetFileInfo.Directory.Create();
+                    File.Copy(sourceFile, targetFileInfo.FullName, true);
                 }
             }
         }

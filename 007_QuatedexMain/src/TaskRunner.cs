@@ -27,11 +27,15 @@ namespace Quatedex.Main
         private Dictionary<String, Assembly> loadedAssemblies = new Dictionary<String, Assembly>();
 
         /// <summary>
-        /// Plug-in tasks are collected before dispatch; "clean" maps to NULL, so only goals with
-        /// unknown phases are queued for it, and they never run.
+        /// Plug-in tasks are collected before dispatch, after those of an earlier run are dropped;
+        /// "clean" maps to NULL, so only goals with unknown phases are queued for it, and they
+        /// never run.
         /// </summary>
         public void Run(String phase, Project project, DirectoryInfo basedir)
         {
+            compilePhaseTasks.Clear();
+            testPhaseTasks.Clear();
+            installPhaseTasks.Clear();
             AddAllBuildTasksToRunner(GetPhaseFor(phase), project);
             if (phase.Equals("clean"))
             {

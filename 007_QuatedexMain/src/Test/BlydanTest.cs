@@ -24,7 +24,7 @@ namespace Quatedex.Main.Test
 		{
 			File.WriteAllText(Path.Combine(folder, "project.xml"),
 				"<?xml version=\"1.0\" encoding=\"utf-8\"?><Project><GroupId>org.example</GroupId><ArtifactId>" + artifactId +
-				"</ArtifactId><Version>1.0</Version><Type>" + type + "</Type>" + more + "</Project>");
+				"</ArtifactId><Version>1.0</Version>" + (type == null ? "" : "<Type>" + type + "</Type>") + more + "</Project>");
 		}
 
 		private int Blydan(string folder, out string output, params string[] args)
@@ -48,6 +48,10 @@ namespace Quatedex.Main.Test
 			Assert.That(Blydan(folder, out output, "install"), Is.EqualTo(0));
 			Assert.That(File.Exists(Path.Combine(folder, "target", "Words.dll")), Is.True);
 			Assert.That(File.Exists(Installed("Words")), Is.True);
+
+			File.WriteAllText(Path.Combine(folder, "Broken.cs"), "public class Broken {");
+			Assert.That(Blydan(folder, out output, "install"), Is.EqualTo(1));
+			Assert.That(output, Does.Contain("Compile failed."));
 		}
 
 		[Test]
@@ -59,7 +63,7 @@ namespace Quatedex.Main.Test
 			WriteProject(words, "Words", "library", "");
 			File.WriteAllText(Path.Combine(words, "Words.cs"), "public class Words { public static string Hello = \"Hello\"; }");
 			string greeter = Folder("suite/Greeter");
-			WriteProject(greeter, "Greeter", "library",
+			WriteProject(greeter, "Greeter", null,
 				"<Dependencies><ProjectDependency><GroupId>org.example</GroupId><ArtifactId>Words</ArtifactId><Version>1.0</Version></ProjectDependency></Dependencies>");
 			File.WriteAllText(Path.Combine(greeter, "Greeter.cs"), "public class Greeter { public string Greet() { return Words.Hello; } }");
 
@@ -89,13 +93,20 @@ namespace Quatedex.Main.Test
 			string output;
 			Assert.That(Blydan(banner, out output, "install"), Is.EqualTo(0));
 
-			string greeter = Folder("greeter");
-			WriteProject(greeter, "Greeter", "library", "<BuildTasks><ProjectBuildTask><GroupId>org.example</GroupId><ArtifactId>Banner</ArtifactId><Version>1.0</Version>" +
-				"<Goals><ProjectBuildTaskGoal><Name>banner</Name><Phase>compile</Phase></ProjectBuildTaskGoal></Goals></ProjectBuildTask></BuildTasks>");
-			File.WriteAllText(Path.Combine(greeter, "Greeter.cs"), "public class Greeter { }");
+			// Each module of a suite declares the build task, which runs once for each.
+			string suite = Folder("suite");
+			WriteProject(suite, "Suite", "project", "<Modules><string>Greeter</string><string>Farewell</string></Modules>");
+			foreach (string module in new[] { "Greeter", "Farewell" })
+			{
+				string folder = Folder("suite/" + module);
+				WriteProject(folder, module, "library", "<BuildTasks><ProjectBuildTask><GroupId>org.example</GroupId><ArtifactId>Banner</ArtifactId><Version>1.0</Version>" +
+					"<Goals><ProjectBuildTaskGoal><Name>banner</Name><Phase>compile</Phase></ProjectBuildTaskGoal></Goals></ProjectBuildTask></BuildTasks>");
+				File.WriteAllText(Path.Combine(folder, module + ".cs"), "public class " + module + " { }");
+			}
 
-			Assert.That(Blydan(greeter, out output, "compile"), Is.EqualTo(0));
+			Assert.That(Blydan(suite, out output, "compile"), Is.EqualTo(0));
 			Assert.That(output.IndexOf("Banner for Greeter"), Is.GreaterThanOrEqualTo(0).And.LessThan(output.IndexOf("Command Line = csc")));
+			Assert.That(output.Split('\n'), Has.Exactly(1).Contains("Banner for Farewell"));
 		}
 
 		[Test]
