@@ -319,8 +319,8 @@ namespace Quatedex.Build.Framework
         }
 
         /// <summary>
-        /// Only compile, test, install and package are routed. A task for any other phase is
-        /// dropped without notice.
+        /// Only compile, test, install, package and publish (Phase.Deploy) are routed. A task for
+        /// any other phase is dropped without notice.
         /// </summary>
         private void AddBuildTaskToPhase(IBuildTask buildTask, Phase phase)
         {
@@ -339,6 +339,10 @@ namespace Quatedex.Build.Framework
             else if (Phase.Package.Equals(phase))
             {
                 packagePhaseTasks.Add(buildTask);
+            }
+            else if (Phase.Deploy.Equals(phase))
+            {
+                publishPhaseTasks.Add(buildTask);
             }
         }
 
@@ -359,6 +363,10 @@ namespace Quatedex.Build.Framework
             else if (Phase.Package.Equals(phase))
             {
                 packagePhaseAggregateTasks.Add(buildTask);
+            }
+            else if (Phase.Deploy.Equals(phase))
+            {
+                publishPhaseAggregateTasks.Add(buildTask);
             }
         }
 
@@ -431,7 +439,8 @@ namespace Quatedex.Build.Framework
         }
 
         /// <summary>
-        /// Names are exact and case-sensitive. Null, empty or unknown names give Phase.Null.
+        /// Names are exact and case-sensitive; publish is the last phase, Phase.Deploy. Null, empty
+        /// or unknown names give Phase.Null.
         /// </summary>
         private static Phase GetPhaseFor(string phase)
         {
@@ -458,6 +467,11 @@ namespace Quatedex.Build.Framework
             if (phase.Equals("package"))
             {
                 return Phase.Package;
+            }
+
+            if (phase.Equals("publish"))
+            {
+                return Phase.Deploy;
             }
 
             return Phase.Null;

@@ -18,13 +18,13 @@ namespace Quatedex.Build.Framework
 
         public void Execute(Project project, ProjectInfo projectInfo)
         {
-            // Looks for a file named target in the process's current directory, independent of the
-            // project.
-            var file = new FileInfo(Environment.CurrentDirectory + Path.DirectorySeparatorChar + "target");
+            // Looks for a directory named target in the process's current directory, independent of
+            // the project.
+            var file = new DirectoryInfo(Environment.CurrentDirectory + Path.DirectorySeparatorChar + "target");
             if (file.Exists)
             {
                 Console.WriteLine("Deleting parent target directory: Name = {0}", file.FullName);
-                file.Delete();
+                file.Delete(true);
             }
 
             var projectTargetDir = projectInfo.TargetDirectory;

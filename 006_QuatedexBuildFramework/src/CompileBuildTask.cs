@@ -57,9 +57,13 @@ namespace Quatedex.Build.Framework
 
 				ProcessStartInfo processInfo = new ProcessStartInfo("csc", args.ToString());
 				processInfo.UseShellExecute = false;
-				// Waits for csc but ignores its exit code, so a failed compile does not stop later
-				// tasks.
-				Process.Start(processInfo).WaitForExit();
+				// A failed compile stops the later tasks.
+				using (Process process = Process.Start(processInfo))
+				{
+					process.WaitForExit();
+					if (process.ExitCode != 0)
+						throw new BuildTaskException("Compile failed.");
+				}
 			}
 		}
 

@@ -178,10 +178,8 @@ namespace Quatedex.Build.Framework
 			// Type is never null here for projects read through GetProjectFor, which defaults it.
 			if (project.Type.Equals ("project")) {
 				foreach (string moduleName in project.Modules) {
-					// Module paths resolve against the process working directory, not the parent
-					// descriptor's folder, so the build must start where the parent descriptor
-					// lives.
-					FileInfo fileInfo = new FileInfo (Directory.GetCurrentDirectory () +
+					// Module paths resolve against the folder of the parent descriptor.
+					FileInfo fileInfo = new FileInfo (projectNode.FileInfo.DirectoryName +
 						Path.DirectorySeparatorChar + moduleName +
 						Path.DirectorySeparatorChar + "pom.xml");
 					ProjectNode node = new ProjectNode (GetProjectFor (fileInfo), fileInfo);

@@ -36,9 +36,11 @@ namespace Quatedex.Build.Framework
 			foreach (String file in csFiles)
 			{
 				FileInfo f = new FileInfo(file);
-				// Files are flattened into one folder, so same-named files from different
-				// subfolders overwrite each other.
-				System.IO.File.Copy(file, classDirectory.FullName + f.Name, true);
+				// Each file keeps its path below Test, so same-named files from different
+				// subfolders are all compiled.
+				FileInfo target = new FileInfo(classDirectory.FullName + file.Substring(testDir.FullName.Length + 1));
+				target.Directory.Create();
+				System.IO.File.Copy(file, target.FullName, true);
 			}
 
 			StringBuilder args = new StringBuilder();
@@ -64,7 +66,12 @@ namespace Quatedex.Build.Framework
 
 			ProcessStartInfo processInfo = new ProcessStartInfo("csc", args.ToString());
 			processInfo.UseShellExecute = false;
-			Process.Start(processInfo).WaitForExit();
+			using (Process process = Process.Start(processInfo))
+			{
+				process.WaitForExit();
+				if (process.ExitCode != 0)
+					throw new BuildTaskException("Test compile failed.");
+			}
 		}
 	}
 }

@@ -36,11 +36,13 @@ namespace Quatedex.Build.Framework.Test
 			buildTask.ArtifactId = "Stamps";
 			buildTask.Version = "1.0";
 			buildTask.Parameters = new ProjectBuildTaskParameter[0];
-			buildTask.Goals = new[] { new ProjectBuildTaskGoal(), new ProjectBuildTaskGoal() };
+			buildTask.Goals = new[] { new ProjectBuildTaskGoal(), new ProjectBuildTaskGoal(), new ProjectBuildTaskGoal() };
 			buildTask.Goals[0].Name = "Early";
 			buildTask.Goals[0].Phase = "compile";
 			buildTask.Goals[1].Name = "Late";
 			buildTask.Goals[1].Phase = "install";
+			buildTask.Goals[2].Name = "Late";
+			buildTask.Goals[2].Phase = "publish";
 			Project project = NewProject("Greeter", "dotnet:library", "csharp");
 			project.BuildTasks = new[] { buildTask };
 			string greeter = Folder("greeter");
@@ -48,6 +50,11 @@ namespace Quatedex.Build.Framework.Test
 			RunCompilePhase(project, greeter);
 			Assert.That(File.ReadAllText(Path.Combine(greeter, "Early.txt")), Is.EqualTo("Greeter"));
 			Assert.That(File.Exists(Path.Combine(greeter, "Late.txt")), Is.False);
+
+			// A context for the last phase holds the goal bound to publish.
+			var context = new BuildTaskContext();
+			context.Init(project, Phase.Deploy, Repository);
+			Assert.That(context.PublishPhaseBuildTasks, Has.Count.EqualTo(1));
 		}
 	}
 }
