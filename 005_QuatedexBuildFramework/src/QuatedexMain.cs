@@ -165,9 +165,9 @@ namespace Quatedex.Build.Framework
 					foreach (Vertex v in buildOrder) {
 			 			if (v.Data.IsProject) {
 			 				String name = v.Data.Project.ArtifactId;
-			 				// This prints only the Minutes and Milliseconds components, so 1 min
-			 				// 2.5 s shows as [1.500].
-			 				Console.WriteLine("{0}{1}{2} [{3}.{4}]", name, GetDots(name), v.Data.IsSuccessfulBuild ? "SUCCESS" : "FAILURE", v.Data.ExecutionTime.Minutes, v.Data.ExecutionTime.Milliseconds); 
+			 				// This prints the whole seconds and the milliseconds, so 1 min 2.05 s
+			 				// shows as [62.050].
+			 				Console.WriteLine("{0}{1}{2} [{3}.{4:000}]", name, GetDots(name), v.Data.IsSuccessfulBuild ? "SUCCESS" : "FAILURE", (int)v.Data.ExecutionTime.TotalSeconds, v.Data.ExecutionTime.Milliseconds); 
 			 			}
 					}
 		 		}
