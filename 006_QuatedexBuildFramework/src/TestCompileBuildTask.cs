@@ -35,7 +35,6 @@ namespace Quatedex.Build.Framework
 
 			foreach (String file in csFiles)
 			{
-				FileInfo f = new FileInfo(file);
 				// Each file keeps its path below Test, so same-named files from different
 				// subfolders are all compiled.
 				FileInfo target = new FileInfo(classDirectory.FullName + file.Substring(testDir.FullName.Length + 1));

@@ -31,11 +31,6 @@ namespace Quatedex.Main
                 }
                 FileInfo projectFileInfo = new FileInfo("project.xml");
                 Project project = GetProjectFor(projectFileInfo);
-                // A project file without a type is built as a library.
-                if (project.Type == null)
-                {
-                    project.Type = "library";
-                }
                 String phase = args[0];
                 // A "project" type is only a container: each listed module is loaded from its own
                 // subdirectory and run with that directory as base.
@@ -48,11 +43,6 @@ namespace Quatedex.Main
                     {
                         FileInfo moduleProjectFileInfo = new FileInfo(Directory.GetCurrentDirectory() + "\\" + module + "\\" + "project.xml");
                         Project moduleProject = GetProjectFor(moduleProjectFileInfo);
-                        // A module without a type is built as a library too.
-                        if (moduleProject.Type == null)
-                        {
-                            moduleProject.Type = "library";
-                        }
                         runner.Run(phase, moduleProject, moduleProjectFileInfo.Directory);
                     }
                 }
@@ -91,6 +81,11 @@ namespace Quatedex.Main
                 else
                 {
                     throw new BuildTaskException("Cannot read the project file: File Name = " + projectFileInfo.FullName);
+                }
+                // A project file without a type, the top one or a module's, is built as a library.
+                if (project.Type == null)
+                {
+                    project.Type = "library";
                 }
                 return project;
             }
