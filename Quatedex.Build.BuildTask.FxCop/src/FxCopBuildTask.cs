@@ -49,10 +49,10 @@ namespace Quatedex.Build.BuildTask.FxCop
 
             ProcessStartInfo startInfo = new ProcessStartInfo("FxCopCmd", stringBuilder.ToString());
             startInfo.UseShellExecute = false;
-            Process fxCopProccess = Process.Start(startInfo);
+            Process fxCopProcess = Process.Start(startInfo);
             // Blocks until FxCopCmd exits; its exit code is not checked, so a failed analysis
             // still proceeds to the copy.
-            fxCopProccess.WaitForExit();
+            fxCopProcess.WaitForExit();
 
             FileInfo source = new FileInfo(".\\target\\" +
                 project.ArtifactId + "." + ArtifactRepository.GetExtensionFromType(project.Type));

@@ -84,7 +84,7 @@ namespace Quatedex.Build.Framework
             get { return installPhaseTasks; }
         }
 
-        public IAggregateBuildTask GetAggregrateBuildTaskForGoal(string goal, string taskGroupId, string taskArtifactId,
+        public IAggregateBuildTask GetAggregateBuildTaskForGoal(string goal, string taskGroupId, string taskArtifactId,
                                                                  string taskVersion)
         {
             

@@ -52,12 +52,12 @@ namespace Quatedex.Build.Framework
 			TaskRunner taskRunner = null;
 			if (BuildTaskType.STANDALONE_QUALIFIED.Equals(buildTaskType)) {
 				taskRunner = CreateTaskRunnerFor(project, Phase.Null);
-				taskRunner.RunAggregrateBuildTask(tokens[3], tokens[0], tokens[1], tokens[2], projectGraph, CreateProjectInfo(projectNode.FileInfo.Directory));
+				taskRunner.RunAggregateBuildTask(tokens[3], tokens[0], tokens[1], tokens[2], projectGraph, CreateProjectInfo(projectNode.FileInfo.Directory));
 			} else if (BuildTaskType.STANDALONE_CORE.Equals(buildTaskType)) {
 				taskRunner = CreateTaskRunnerFor(project, Phase.Null);
 				// A core task "x:y" runs goal y of type "Quatedex.Build.BuildTask.x" under this
 				// program's own version.
-				taskRunner.RunAggregrateBuildTask(tokens[1], "Quatedex.Build", "Quatedex.Build.BuildTask." + tokens[0], quatedexVersion, projectGraph, CreateProjectInfo(projectNode.FileInfo.Directory));
+				taskRunner.RunAggregateBuildTask(tokens[1], "Quatedex.Build", "Quatedex.Build.BuildTask." + tokens[0], quatedexVersion, projectGraph, CreateProjectInfo(projectNode.FileInfo.Directory));
 			} else if (BuildTaskType.UNKNOWN.Equals(buildTaskType)) {
 				throw new BuildTaskException("Unrecognized Command.");
 			}

@@ -26,10 +26,10 @@ namespace Quatedex.Build.Framework
         /// Throws when no aggregate task matches the goal, unlike the stand-alone runner, which
         /// does nothing.
         /// </summary>
-        public void RunAggregrateBuildTask(string goal, string taskGroupId,
+        public void RunAggregateBuildTask(string goal, string taskGroupId,
             string taskArtifactId, string taskVersion, Graph<ProjectNode> projectGraph, ProjectInfo projectInfo)
         {            
-			IAggregateBuildTask buildTask = buildTaskContext.GetAggregrateBuildTaskForGoal(goal, taskGroupId, taskArtifactId, taskVersion);
+			IAggregateBuildTask buildTask = buildTaskContext.GetAggregateBuildTaskForGoal(goal, taskGroupId, taskArtifactId, taskVersion);
 			if (buildTask == null) {
 				throw new BuildTaskException("Could not find build task: Goal = " + goal);
 			}
