@@ -431,9 +431,7 @@ namespace Archivist.Tar
                 throw new ArgumentException("ARC-000-011: Length field contain non-numeric characters.");
             }
 
-            long returnValue = Convert.ToInt64(Encoding.ASCII.GetString(length).Trim().Trim(new[] { (char)0 }), 8);
-
-            return returnValue;
+            return Convert.ToInt64(Encoding.ASCII.GetString(length).Trim().Trim(new[] { (char)0 }), 8);
         }
 
 
@@ -480,8 +478,7 @@ namespace Archivist.Tar
             var nameOfLinkedFile = new byte[100];
             var garbage = new byte[255];
 
-            int returnValue = 0;
-            returnValue = stream.Read(fileName, 0, 100);
+            int returnValue = stream.Read(fileName, 0, 100);
             returnValue = stream.Read(fileMode, 0, 8);
             returnValue = stream.Read(userId, 0, 8);
             returnValue = stream.Read(groupId, 0, 8);
@@ -890,7 +887,7 @@ namespace Archivist.Tar
         {
             for (int i = 0; i < value.Length; i++)
             {
-                if (value[i] < 0 || value[i] > 127)
+                if (value[i] > 127)
                 {
                     return false;
                 }
@@ -906,7 +903,7 @@ namespace Archivist.Tar
         {
             for (int i = 0; i < value.Length; i++)
             {
-                int checkValue = (int)value[i];
+                int checkValue = value[i];
 
                 if (checkValue == ' ' || checkValue == 0)
                 {

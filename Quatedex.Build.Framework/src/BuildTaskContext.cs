@@ -118,8 +118,7 @@ namespace Quatedex.Build.Framework
             // The found type may implement IBuildTask or IAggregateBuildTask, and this cast throws
             // if it lacks the aggregate interface. The type also needs a public parameterless
             // constructor.
-            var task = (IAggregateBuildTask)t.GetConstructor(Type.EmptyTypes).Invoke(null);
-            return task;
+            return (IAggregateBuildTask)t.GetConstructor(Type.EmptyTypes).Invoke(null);
         }
 
         private Assembly LoadAssembly(string taskGroupId, string taskArtifactId, string taskVersion)
@@ -221,8 +220,7 @@ namespace Quatedex.Build.Framework
                 return null;
             }
 
-            var task = (IBuildTask) t.GetConstructor(Type.EmptyTypes).Invoke(null);
-            return task;
+            return (IBuildTask) t.GetConstructor(Type.EmptyTypes).Invoke(null);
         }
 
         public void Init(Project project, Phase targetPhase, DirectoryInfo artifactRepository)

@@ -88,9 +88,7 @@ namespace Quatedex.Build.Framework
 			// The file always ends in .dll. The type is only checked for being non-empty.
 			path.Append(artifactId).Append(".dll");
 
-			var file = new FileInfo(path.ToString());
-			
-			return file;
+			return new FileInfo(path.ToString());
 		}
 
 		

@@ -47,7 +47,6 @@ namespace Quatedex.Build.Framework
 		/// nothing here and UNKNOWN throws.
 		/// </summary>
 		static void ExecutePreBuildTasks(Graph projectGraph, ProjectNode projectNode, String[] tokens, BuildTaskType buildTaskType) {
-			DateTime startTime = DateTime.Now;
 			Quatedex.Build.Model.Project project = projectNode.Project;
 			TaskRunner taskRunner = null;
 			if (BuildTaskType.STANDALONE_QUALIFIED.Equals(buildTaskType)) {

@@ -39,9 +39,8 @@ namespace Quatedex.Build.Framework
 			List<String> moduleNames = new List<String>();
             List<ProjectDependency> projectDependencies = new List<ProjectDependency>();
 
-            int i, max;
-            max = modelProperties.size();
-            for (i = 0; i < max; i++)
+            int max = modelProperties.size();
+            for (int i = 0; i < max; i++)
             {
                 ModelProperty mp = (ModelProperty)modelProperties.get(i);
                 if (mp.getUri().Equals(ProjectUri.groupId))

@@ -138,7 +138,7 @@ namespace Quatedex.Main
                         // The goal type needs a public parameterless constructor.
                         BuildTask task = (BuildTask)goalTypeObj.GetConstructor(Type.EmptyTypes).Invoke(null);
                         Phase taskPhase = GetPhaseFor(goal.Phase);
-                        if ((int)taskPhase <= (int)targetPhase)
+                        if (taskPhase <= targetPhase)
                         {
                             AddBuildTaskToRunner(task, taskPhase);
                         }

@@ -41,7 +41,6 @@ namespace Quatedex.Build.Framework.Test
 			// Expected layout: repository\<name>\<version>__<token>\<name>.dll, so "1.0" and
 			// "abcd" give folder "1.0__abcd" and type "library" gives the ".dll" extension.
 			string path = Environment.CurrentDirectory + "\\target\\repository\\Quatedex.Framework.TestArtifact\\1.0__abcd\\Quatedex.Framework.TestArtifact.dll".Replace('\\', Path.DirectorySeparatorChar);
-			path.Equals(artifactFile);
 			// Compares FullName strings, so case and separators must match exactly what
 			// GetArtifactPathFor builds from the current directory.
 			Assert.That(artifactFile.FullName, Is.EqualTo(path), "Incorrect artifact path for GAC.");
