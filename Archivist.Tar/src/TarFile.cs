@@ -160,8 +160,8 @@ namespace Archivist.Tar
                 tarEntry.FileTypeForFileMode = FileTypeForFileMode.Regular_File;
 
                 // Padding
-                long paddingDiv = (tarEntry.Length % 512);
-                tarEntry.PaddedLength = tarEntry.Length + (paddingDiv == 0 ? 0 : 512 - paddingDiv);
+                long remainder = (tarEntry.Length % 512);
+                tarEntry.PaddedLength = tarEntry.Length + (remainder == 0 ? 0 : 512 - remainder);
             }
 
             return tarEntry;
@@ -352,63 +352,63 @@ namespace Archivist.Tar
         /// </summary>
         internal static void WriteFileModeToStream(Stream stream, TarEntry tarEntry)
         {
-            var fileLines = new byte[8];
+            var modeField = new byte[8];
 
             FileTypeForFileMode fileMode = tarEntry.FileTypeForFileMode;
             // Set file mode type.
             if (fileMode.Equals(FileTypeForFileMode.Regular_File))
             {
-                fileLines[0] = (byte)'1';
-                fileLines[1] = (byte)'0';
+                modeField[0] = (byte)'1';
+                modeField[1] = (byte)'0';
             }
             else if (fileMode.Equals(FileTypeForFileMode.Symbolic_Link))
             {
-                fileLines[0] = (byte)'1';
-                fileLines[1] = (byte)'2';
+                modeField[0] = (byte)'1';
+                modeField[1] = (byte)'2';
             }
             else if (fileMode.Equals(FileTypeForFileMode.Socket))
             {
-                fileLines[0] = (byte)'1';
-                fileLines[1] = (byte)'4';
+                modeField[0] = (byte)'1';
+                modeField[1] = (byte)'4';
             }
             else if (fileMode.Equals(FileTypeForFileMode.Fifo))
             {
-                fileLines[0] = (byte)' ';
-                fileLines[1] = (byte)'1';
+                modeField[0] = (byte)' ';
+                modeField[1] = (byte)'1';
             }
             else if (fileMode.Equals(FileTypeForFileMode.Character_Device))
             {
-                fileLines[0] = (byte)' ';
-                fileLines[1] = (byte)'2';
+                modeField[0] = (byte)' ';
+                modeField[1] = (byte)'2';
             }
             else if (fileMode.Equals(FileTypeForFileMode.Directory))
             {
-                fileLines[0] = (byte)' ';
-                fileLines[1] = (byte)'4';
+                modeField[0] = (byte)' ';
+                modeField[1] = (byte)'4';
             }
             else if (fileMode.Equals(FileTypeForFileMode.Block_Device))
             {
-                fileLines[0] = (byte)' ';
-                fileLines[1] = (byte)'6';
+                modeField[0] = (byte)' ';
+                modeField[1] = (byte)'6';
             }
             else
             {
-                fileLines[0] = (byte)' ';
-                fileLines[1] = (byte)' ';
+                modeField[0] = (byte)' ';
+                modeField[1] = (byte)' ';
             }
 
-            fileLines[2] = (byte)0x30; // Uses ASCII value of '0';
+            modeField[2] = (byte)'0';
 
             // AccessRights values are the ASCII digits '0'-'7', so the cast writes the digit
             // itself. For example, Read_Write becomes '6'.
-            fileLines[3] = (byte)tarEntry.OwnerAccessRights;
-            fileLines[4] = (byte)tarEntry.GroupAccessRights;
-            fileLines[5] = (byte)tarEntry.OtherAccessRights;
+            modeField[3] = (byte)tarEntry.OwnerAccessRights;
+            modeField[4] = (byte)tarEntry.GroupAccessRights;
+            modeField[5] = (byte)tarEntry.OtherAccessRights;
 
             // The 7th char is a space, the last one stays 0.
-            fileLines[6] = (byte)' ';
+            modeField[6] = (byte)' ';
 
-            stream.Write(fileLines, 0, 8);
+            stream.Write(modeField, 0, 8);
         }
         /// <summary>
         /// Parses an octal length field. Only digits, spaces and NUL bytes are accepted. For example,
@@ -515,8 +515,8 @@ namespace Archivist.Tar
             tarEntry.Length = GetFileLength(length);
 
             // Add padding
-            long paddingDiv = (tarEntry.Length % 512);
-            tarEntry.PaddedLength = tarEntry.Length + (paddingDiv == 0 ? 0 : 512 - paddingDiv);
+            long remainder = (tarEntry.Length % 512);
+            tarEntry.PaddedLength = tarEntry.Length + (remainder == 0 ? 0 : 512 - remainder);
 
             tarEntry.ModificationTime = UnixEpoch.AddSeconds(Convert.ToInt64(Encoding.ASCII.GetString(modificationTime).Trim().Trim(new[] { (char)0 }), 8));
             // The checksum is parsed but not verified against the header bytes.
@@ -635,7 +635,7 @@ namespace Archivist.Tar
                 tarEntry.Length = 0;
             }
 
-            Stream returnStream = new MemoryStream();
+            Stream headerStream = new MemoryStream();
 
             // Special tar file
             if (tarEntry.FileName.Length >= 100 && tarEntry.FileType != FileType.Long_Link)
@@ -658,18 +658,18 @@ namespace Archivist.Tar
                 longTarEntry.FileType = FileType.Long_Link;
 
                 // Add padding
-                long paddingDiv = (longTarEntry.Length % 512);
-                longTarEntry.PaddedLength = longTarEntry.Length + (paddingDiv == 0 ? 0 : 512 - paddingDiv);
+                long remainder = (longTarEntry.Length % 512);
+                longTarEntry.PaddedLength = longTarEntry.Length + (remainder == 0 ? 0 : 512 - remainder);
 
                 longTarEntry.Data = Encoding.ASCII.GetBytes(tarEntry.FileName); // Data needs to preserve the filename, not the content
 
                 WriteTarEntry(stream, longTarEntry);
             }
-            WriteFileNameToStream(returnStream, tarEntry.FileName);
-            WriteFileModeToStream(returnStream, tarEntry);
+            WriteFileNameToStream(headerStream, tarEntry.FileName);
+            WriteFileModeToStream(headerStream, tarEntry);
 
-            WriteIdToStream(returnStream, tarEntry.UserId);
-            WriteIdToStream(returnStream, tarEntry.GroupId);
+            WriteIdToStream(headerStream, tarEntry.UserId);
+            WriteIdToStream(headerStream, tarEntry.GroupId);
 
             Console.WriteLine("A");
             byte[] encodedLength = new byte[12];
@@ -677,27 +677,27 @@ namespace Archivist.Tar
             // written in octal.
             CopyFromDecimalToOctal((Int32)tarEntry.Length, encodedLength);
               
-            returnStream.Write(encodedLength, 0, 12);
+            headerStream.Write(encodedLength, 0, 12);
 
             byte[] modTimeEncoded = new byte[12];
 
             TimeSpan ts = tarEntry.ModificationTime - UnixEpoch;
 
             // The whole seconds since the epoch, the same as the truncated TotalSeconds.
-            long arrivalTimeInSec = ((((ts.Days * 24 + ts.Hours) * 60) + ts.Minutes) * 60) + ts.Seconds;
+            long modificationTimeInSeconds = ((((ts.Days * 24 + ts.Hours) * 60) + ts.Minutes) * 60) + ts.Seconds;
 
-            CopyFromDecimalToOctal((Int32)arrivalTimeInSec, modTimeEncoded);
-            returnStream.Write(modTimeEncoded, 0, 12);
+            CopyFromDecimalToOctal((Int32)modificationTimeInSeconds, modTimeEncoded);
+            headerStream.Write(modTimeEncoded, 0, 12);
 
             // While the sum is calculated, the checksum field must hold eight spaces, as the tar
             // format requires.
-            byte[] calculatedChecksumLines = new[] { (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20 }; // checksum field is filled with spaces for calculating, see tar specification p.12
-            returnStream.Write(calculatedChecksumLines, 0, 8);
+            byte[] checksumField = new[] { (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20, (byte)0x20 }; // checksum field is filled with spaces for calculating, see tar specification p.12
+            headerStream.Write(checksumField, 0, 8);
             Console.WriteLine("B");
 
             byte[] fileType = new byte[1];
             fileType[0] = (byte)tarEntry.FileType;
-            returnStream.Write(fileType, 0, 1);
+            headerStream.Write(fileType, 0, 1);
 
             byte[] nameOfLinkedFile = new byte[100];
 
@@ -706,20 +706,20 @@ namespace Archivist.Tar
                 Encoding.ASCII.GetBytes(tarEntry.NameOfLinkedFile).CopyTo(nameOfLinkedFile, 0);
             }
 
-            returnStream.Write(nameOfLinkedFile, 0, 100);
+            headerStream.Write(nameOfLinkedFile, 0, 100);
             Console.WriteLine("C");
 
             // Get the scratch file filled with the header file values
-            byte[] rawBytes = new byte[returnStream.Length];
+            byte[] rawBytes = new byte[headerStream.Length];
             int checksum = 0;
 
-            returnStream.Position = 0;
+            headerStream.Position = 0;
 
             // Sums the 257 field bytes as unsigned values. The 255 zero bytes written later add
             // nothing to the sum.
             for (int i = 0; i < rawBytes.Length; i++)
             {
-                int result = returnStream.ReadByte();
+                int result = headerStream.ReadByte();
 
                 rawBytes[i] = (byte)result;
                 checksum += result;
@@ -728,11 +728,11 @@ namespace Archivist.Tar
 
             // The checksum is written as 6 octal digits, then NUL, then a space. For example, a
             // sum of 4000 becomes "  7640" + NUL + " ".
-            Encoding.ASCII.GetBytes(Convert.ToString(checksum, 8).PadLeft(6)).CopyTo(calculatedChecksumLines, 0);
-            calculatedChecksumLines[6] = (byte)0;
-            calculatedChecksumLines[7] = (byte)' ';
+            Encoding.ASCII.GetBytes(Convert.ToString(checksum, 8).PadLeft(6)).CopyTo(checksumField, 0);
+            checksumField[6] = (byte)0;
+            checksumField[7] = (byte)' ';
             // 148 = 100 + 8 + 8 + 8 + 12 + 12, the bytes that come before the checksum field.
-            calculatedChecksumLines.CopyTo(rawBytes, 148); // offset of the checksum field in the header
+            checksumField.CopyTo(rawBytes, 148); // offset of the checksum field in the header
 
             // output the header
             stream.Write(rawBytes, 0, rawBytes.Length); // copy the scratch MemoryStream to the main output stream.

@@ -20,11 +20,11 @@ namespace Quatedex.Build.Framework
         {
             // Looks for a directory named target in the process's current directory, independent of
             // the project.
-            var file = new DirectoryInfo(Environment.CurrentDirectory + Path.DirectorySeparatorChar + "target");
-            if (file.Exists)
+            var parentTargetDir = new DirectoryInfo(Environment.CurrentDirectory + Path.DirectorySeparatorChar + "target");
+            if (parentTargetDir.Exists)
             {
-                Console.WriteLine("Deleting parent target directory: Name = {0}", file.FullName);
-                file.Delete(true);
+                Console.WriteLine("Deleting parent target directory: Name = {0}", parentTargetDir.FullName);
+                parentTargetDir.Delete(true);
             }
 
             var projectTargetDir = projectInfo.TargetDirectory;

@@ -79,9 +79,9 @@ namespace Quatedex.Build.Framework
 			// The same descriptor list is passed through two transformers built from
 			// PomDomainModelFactory, so the result is always a QuatedexProjectDomainModel and the
 			// cast holds.
-			QuatedexProjectDomainModel cdm = (QuatedexProjectDomainModel)transformerContext.transform (list, new PomTransformer (new PomDomainModelFactory ()), new PomTransformer (new PomDomainModelFactory ()));
+			QuatedexProjectDomainModel domainModel = (QuatedexProjectDomainModel)transformerContext.transform (list, new PomTransformer (new PomDomainModelFactory ()), new PomTransformer (new PomDomainModelFactory ()));
 
-			Project project = cdm.getProject ();
+			Project project = domainModel.getProject ();
 			
 			// A descriptor without packaging is treated as a library.
 			if (project.Type == null) {
